@@ -1,0 +1,26 @@
+using System;
+using System.Globalization;
+
+namespace Prinetro.FlashLed2.Servicetool.UI.Converter
+{
+    class LocalTimeConverter : System.Windows.Data.IValueConverter
+    {
+        public object? Convert(object? value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value is DateTime)
+            {
+                DateTime dateValue = (DateTime)value;
+                return dateValue.ToLocalTime();
+            }
+            else
+            {
+                return DateTime.Parse(value?.ToString()).ToLocalTime();
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Prinetro.FlashLed2.Servicetool.UI.Views;
+
+/// <summary>
+/// Interaction logic for StatusView.xaml
+/// </summary>
+public partial class StatusView : UserControl
+{
+    /// <summary>
+    /// Code-behind only loads the XAML; behaviour comes from bindings.
+    /// </summary>
+    public StatusView()
+    {
+        InitializeComponent();
+    }
+}
