@@ -24,7 +24,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
 
         public static SnapshotViewModel FromGlf(string file)
         {
-            var model = JsonSerializer.Deserialize<SnapshotViewModel>(AesCryptoService.DecryptStringFromBytes_Aes(File.ReadAllText(file)), null);
+            var model = JsonSerializer.Deserialize<SnapshotViewModel>(AesCryptoService.DecryptStringFromBytes_Aes(File.ReadAllText(file)));
             var checksum = Md5(model.ToString() + _salt);
             model.File = Path.GetFileName(file);
             model.HasValidChecksum = (checksum == model.Checksum);

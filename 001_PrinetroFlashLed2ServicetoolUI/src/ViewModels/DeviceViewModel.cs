@@ -15,7 +15,6 @@ using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using ValueType = Prinetro.FlashLed2.SerialCom.ValueType;
 
 namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
 {
