@@ -36,11 +36,11 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
         {
             _serialPortInfo = serialPortInfo;
 
-            // HasFirmwareFile depends on HasError, so a change of the error flag refreshes it.
+            // Both depend on HasError, so a change of the error flag refreshes them.
             this.WhenAnyValue(x => x.HasError)
                 .ToProperty(this, nameof(HasFirmwareFile));
             this.WhenAnyValue(x => x.HasError)
-                .ToProperty(this, nameof(HasFirmwareFile));
+                .ToProperty(this, nameof(HasNoFirmwareFile));
 
             Name = _serialPortInfo.Name;
             UpdateFirmwareCommand = ReactiveCommand.CreateFromTask(async _ =>

@@ -86,6 +86,51 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
         [Reactive]
         public bool IsAllUpdating { get; set; }
 
+        public MainViewModel()
+        {
+            var settings = Locator.Current.GetService<SettingsHandler>()!;
+            _updater = new SoftwareUpdater();
+            _manager = new SerialPortManager();
+            _connectionLock = new SemaphoreSlim(1);
+
+            Items = new List<SelectableViewModel>();
+            MessageQueue = new SnackbarMessageQueue();
+            PersonalData = new PersonalDataViewModel(settings.Settings);
+            NoItemViewModel = new NoItemViewModel(this);
+            SuperUser = Locator.Current.GetService<UserRightsHandler>()!.IsSuperUserVisible;
+            SelectedLanguage = settings.Settings.Language;
+
+            OpenFileCommand = ReactiveCommand.CreateFromTask(OpenFileAsync);
+            CloseFileCommand = ReactiveCommand.Create<SelectableViewModel>(Close);
+            InstallDriverCommand = ReactiveCommand.CreateFromTask(InstallDriverAsync);
+            RefreshCommand = ReactiveCommand.CreateFromTask(RefreshAsync);
+            UpdateAllFirmwareCommand = ReactiveCommand.CreateFromTask(RunUpdateAllFirmwareAsync);
+            UpdateSoftwareCommand = ReactiveCommand.CreateFromTask(UpdateSoftware);
+            PrintCommand = ReactiveCommand.CreateFromTask(PrintAsync);
+            BlinkCommand = ReactiveCommand.CreateFromTask<SelectableViewModel>(BlinkAsync);
+
+            Observable.FromEventPattern<EventArgs>(StartTracking, StopTracking).Subscribe(ChangeDetected);
+            _manager.DeviceError += Updater_UpdateFailed;
+
+            this.WhenAnyValue(x => x.VersionInfo).Subscribe(SetVersions!);
+            this.WhenAnyValue(x => x.SelectedItem).Subscribe(ChangeSelectedItem);
+            this.WhenAnyValue(x => x.SelectedLanguage).Skip(1).Subscribe(settings.SetLanguage);
+            this.WhenAnyValue(x => x.Items).Subscribe(_ => AvailablePorts = _manager.GetAllAvailablePorts());
+
+            this.WhenAnyValue(x => x.Items)
+                .ToProperty(this, nameof(HasItems));
+            this.WhenAnyValue(x => x.SelectedItem)
+                .ToProperty(this, nameof(IsParameterItem));
+            this.WhenAnyValue(x => x.SelectedItem)
+                .ToProperty(this, nameof(IsNotParameterItem));
+            this.WhenAnyValue(x => x.SelectedItem)
+                .ToProperty(this, nameof(IsItemSelected));
+            this.WhenAnyValue(x => x.SelectedItem)
+                .ToProperty(this, nameof(IsItemNotSelected));
+            this.WhenAnyValue(x => x.SuperUser)
+                .ToProperty(this, nameof(NotSuperUser));
+        }
+
         private async Task BlinkAsync(SelectableViewModel item)
         {
             try
