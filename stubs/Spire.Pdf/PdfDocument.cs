@@ -1,7 +1,6 @@
 // Stand-in for the Spire.PDF package (not served here), handing on to PDFsharp: loads a PDF,
 // gives its form's text fields, and saves it.
 using System.IO;
-using PdfSharp.Pdf.AcroForms;
 using PdfSharp.Pdf.IO;
 using Spire.Pdf.Widget;
 
@@ -20,13 +19,13 @@ namespace Spire.Pdf
             {
                 _document = PdfReader.Open(stream, PdfDocumentOpenMode.Modify);
             }
-            Form = new PdfFormWidget(_document.AcroForm);
+            Form = new PdfFormWidget(_document.Internals.Catalog.Elements.GetDictionary("/AcroForm"));
         }
 
         public void SaveToFile(string fileName)
         {
             // The viewer draws the field values itself, so no appearance streams (and no fonts) are needed here.
-            _document.AcroForm?.Elements.SetBoolean("/NeedAppearances", true);
+            _document.Internals.Catalog.Elements.GetDictionary("/AcroForm")?.Elements.SetBoolean("/NeedAppearances", true);
             _document.Save(fileName);
         }
     }

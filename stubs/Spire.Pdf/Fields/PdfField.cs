@@ -1,17 +1,18 @@
-// Stand-in for the Spire.PDF package (not served here): a form field of a PdfDocument.
-using PdfSharp.Pdf.AcroForms;
+// Stand-in for the Spire.PDF package (not served here): a form field of a PdfDocument, kept as its
+// PDF dictionary.
+using PdfSharp.Pdf;
 
 namespace Spire.Pdf.Fields
 {
     public class PdfField
     {
-        internal PdfField(PdfAcroField field)
+        internal PdfField(PdfDictionary field)
         {
-            AcroField = field;
+            Dictionary = field;
         }
 
-        internal PdfAcroField AcroField { get; }
+        internal PdfDictionary Dictionary { get; }
 
-        public string Name => AcroField.Name;
+        public string Name => Dictionary.Elements.GetString("/T");
     }
 }

@@ -1,29 +1,30 @@
 // Stand-in for the Spire.PDF package (not served here): the form of a PdfDocument with all its
-// fields, those in groups included; text fields are PdfTextBoxFieldWidget.
+// fields, those in groups included; text fields (/FT /Tx) are PdfTextBoxFieldWidget. The fields
+// are read as plain PDF dictionaries: PDFsharp's typed fields need a font resolver.
 using System.Collections.Generic;
-using PdfSharp.Pdf.AcroForms;
+using PdfSharp.Pdf;
 using Spire.Pdf.Fields;
 
 namespace Spire.Pdf.Widget
 {
     public class PdfFormWidget
     {
-        internal PdfFormWidget(PdfAcroForm form)
+        internal PdfFormWidget(PdfDictionary form)
         {
-            if (form != null)
-                Add(form.Fields);
+            Add(form?.Elements.GetArray("/Fields"));
         }
 
         public PdfFormFieldWidgetCollection FieldsWidget { get; } = new PdfFormFieldWidgetCollection();
 
-        private void Add(PdfAcroField.PdfAcroFieldCollection fields)
+        private void Add(PdfArray fields)
         {
-            for (int i = 0; i < fields.Count; i++)
+            for (int i = 0; i < (fields?.Elements.Count ?? 0); i++)
             {
-                var field = fields[i];
-                FieldsWidget.List.Add(field is PdfTextField ? new PdfTextBoxFieldWidget(field) : new PdfField(field));
-                if (field.HasKids)
-                    Add(field.Fields);
+                if (fields.Elements.GetDictionary(i) is PdfDictionary field)
+                {
+                    FieldsWidget.List.Add(field.Elements.GetName("/FT") == "/Tx" ? new PdfTextBoxFieldWidget(field) : new PdfField(field));
+                    Add(field.Elements.GetArray("/Kids"));
+                }
             }
         }
     }
@@ -35,7 +36,7 @@ namespace Spire.Pdf.Widget
 
     public class PdfTextBoxFieldWidget : PdfField
     {
-        internal PdfTextBoxFieldWidget(PdfAcroField field) : base(field)
+        internal PdfTextBoxFieldWidget(PdfDictionary field) : base(field)
         {
         }
 
@@ -44,8 +45,8 @@ namespace Spire.Pdf.Widget
         /// </summary>
         public string Text
         {
-            get => AcroField.Elements.GetString("/V");
-            set => AcroField.Elements.SetString("/V", value);
+            get => Dictionary.Elements.GetString("/V");
+            set => Dictionary.Elements.SetString("/V", value);
         }
     }
 }
