@@ -53,15 +53,13 @@ namespace Prinetro.FlashLed2.SerialCom
                     RedirectStandardOutput = true,
                 });
 
-                // Output is read only after the process exits, so a large output can fill the pipe
-                // and block it.
-                process.WaitForExit();
+                response = process.StandardOutput.ReadToEnd().TrimEnd();
 
                 var error = process.StandardError.ReadToEnd().TrimEnd();
 
-                if (!string.IsNullOrEmpty(error)) throw new Exception(error);
+                process.WaitForExit();
 
-                response = process.StandardOutput.ReadToEnd().TrimEnd();
+                if (!string.IsNullOrEmpty(error)) throw new Exception(error);
 
                 // Output that mentions "IAP" raises OldVersionException, which the caller retries.
                 if (response.Contains("IAP"))
