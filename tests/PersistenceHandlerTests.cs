@@ -7,7 +7,7 @@ namespace Prinetro.FlashLed2.Tests;
 public class PersistenceHandlerTests
 {
     [Fact]
-    public void ToGlfThenFromGlfGivesTheValuesWithAValidChecksum()
+    public void ToGlfThenFromGlfGivesTheValuesWithAValidChecksumUnlessTheFileWasChanged()
     {
         var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".gfl");
         var device = new SnapshotViewModel { SerialNumber = "SN42", SubType = "Standard", FirmwareVersion = "V1B5", BatteryLoadingCycles = 120, MaxUsableBatteryCapacityPercentage = 75 };
@@ -23,5 +23,12 @@ public class PersistenceHandlerTests
         Assert.Equal(120, snapshot.BatteryLoadingCycles);
         Assert.Equal(25, snapshot.LostBatteryCapacityPercentage);
         Assert.Equal(3.1, snapshot.MinMaxActualBatteryVoltageValues.MinValue);
+
+        var json = AesCryptoService.DecryptStringFromBytes_Aes(File.ReadAllText(file));
+        File.WriteAllText(file, AesCryptoService.EncryptStringToBytes_Aes(json.Replace("\"BatteryLoadingCycles\": 120", "\"BatteryLoadingCycles\": 12")));
+        var changed = PersistenceHandler.FromGlf(file);
+
+        Assert.Equal(12, changed.BatteryLoadingCycles);
+        Assert.False(changed.HasValidChecksum);
     }
 }

@@ -28,4 +28,16 @@ public class ViewModelTests
         Assert.Contains(nameof(DfuViewModel.HasNoFirmwareFile), changed);
         Assert.True(dfu.HasNoFirmwareFile);
     }
+
+    [Theory]
+    [InlineData(2, 50, DeviceStatus.Good)]
+    [InlineData(120, 80, DeviceStatus.Good)]
+    [InlineData(120, 75, DeviceStatus.Broken)]
+    [InlineData(300, 75, DeviceStatus.Old)]
+    public void DeviceStatusFollowsChargeCyclesAndLostCapacity(double cycles, double usableCapacity, DeviceStatus status)
+    {
+        var device = new DeviceViewModel(Device("SN1")) { BatteryLoadingCycles = cycles, MaxUsableBatteryCapacityPercentage = usableCapacity };
+
+        Assert.Equal(status, device.Status);
+    }
 }
