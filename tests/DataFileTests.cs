@@ -12,7 +12,7 @@ namespace Prinetro.FlashLed2.Tests;
 public class DataFileTests : WorkingFolder
 {
     [Fact]
-    public void EmbeddedTranslationsLoadAndFollowTheChosenLanguage()
+    public async Task EmbeddedTranslationsLoadAndFollowTheChosenLanguageWhichIsSaved()
     {
         // As App.OnStartup does without a ./default.loc.json: the embedded file, written out, is loaded.
         var file = Path.Combine(Environment.CurrentDirectory, "default.loc.json");
@@ -28,6 +28,10 @@ public class DataFileTests : WorkingFolder
         new SettingsHandler().SetLanguage("DE");
         Assert.Equal("de", Loc.Instance.CurrentLanguage);
         Assert.Equal("Aktualisieren", Loc.Instance.Translate("MainWindow.Refresh"));
+
+        var next = new SettingsHandler();
+        await next.InitAsync();
+        Assert.Equal("de", next.Settings.Language);
     }
 
     [Fact]
