@@ -9,6 +9,7 @@ namespace Spire.Pdf
     public class PdfDocument
     {
         private PdfSharp.Pdf.PdfDocument _document;
+        private PdfSharp.Pdf.PdfDictionary _form;
 
         public PdfFormWidget Form { get; private set; }
 
@@ -19,13 +20,14 @@ namespace Spire.Pdf
             {
                 _document = PdfReader.Open(stream, PdfDocumentOpenMode.Modify);
             }
-            Form = new PdfFormWidget(_document.Internals.Catalog.Elements.GetDictionary("/AcroForm"));
+            _form = _document.Internals.Catalog.Elements.GetDictionary("/AcroForm");
+            Form = new PdfFormWidget(_form);
         }
 
         public void SaveToFile(string fileName)
         {
             // The viewer draws the field values itself, so no appearance streams (and no fonts) are needed here.
-            _document.Internals.Catalog.Elements.GetDictionary("/AcroForm")?.Elements.SetBoolean("/NeedAppearances", true);
+            _form?.Elements.SetBoolean("/NeedAppearances", true);
             _document.Save(fileName);
         }
     }

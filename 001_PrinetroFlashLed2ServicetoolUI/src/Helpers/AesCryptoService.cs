@@ -18,7 +18,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
             using (Aes aes = CreateAes())
             {
                 var plainBytes = Encoding.UTF8.GetBytes(plainText);
-                return Convert.ToBase64String(aes.EncryptCbc(plainBytes, aes.IV));
+                return Convert.ToBase64String(aes.EncryptCbc(plainBytes, Encoding.UTF8.GetBytes(_iv)));
             }
         }
 
@@ -26,7 +26,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
         {
             using (Aes aes = CreateAes())
             {
-                var plainBytes = aes.DecryptCbc(Convert.FromBase64String(cipherText), aes.IV);
+                var plainBytes = aes.DecryptCbc(Convert.FromBase64String(cipherText), Encoding.UTF8.GetBytes(_iv));
                 return Encoding.UTF8.GetString(plainBytes);
             }
         }
@@ -35,7 +35,6 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
         {
             var aes = Aes.Create();
             aes.Key = Encoding.UTF8.GetBytes(_key);
-            aes.IV = Encoding.UTF8.GetBytes(_iv);
             return aes;
         }
     }
