@@ -2,12 +2,15 @@ using CodingSeb.Localization.Loaders;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Threading;
 using Prinetro.FlashLed2.Servicetool.UI.Helpers;
 using Prinetro.FlashLed2.Servicetool.UI.Configuration;
 using Prinetro.FlashLed2.Servicetool.UI.ViewModels;
+using ReactiveUI;
 using Splat;
 
 namespace Prinetro.FlashLed2.Servicetool.UI;
@@ -28,6 +31,10 @@ public partial class App : Application
             // Kill ends the process at once, so no startup step below runs for a second instance.
             Process.GetCurrentProcess().Kill();
         }
+
+        // ReactiveUI runs command and property notifications on its main-thread scheduler, which
+        // must be the dispatcher so the bound controls are only touched on the UI thread.
+        RxApp.MainThreadScheduler = new SynchronizationContextScheduler(new DispatcherSynchronizationContext(Dispatcher));
 
         LocalizationLoader.Instance.FileLanguageLoaders.Add(new JsonFileLoader());
         if (File.Exists("./default.loc.json"))
