@@ -131,8 +131,8 @@ namespace Prinetro.FlashLed2.SerialCom
 
         public async Task UpdateFirmwareAsync()
         {
-            // Up to three attempts, only for the two retryable exceptions; any other failure
-            // raises Error once and stops.
+            // Up to three attempts, only for the two retryable exceptions; any other failure, or
+            // the third retryable one, raises Error once and stops.
             var times = 0;
 
             await Task.Run(async () =>
@@ -182,6 +182,11 @@ namespace Prinetro.FlashLed2.SerialCom
                         // never blocks later updates.
                         _sync.Release();
                     }
+                }
+
+                if (times == 3)
+                {
+                    Error?.Invoke(this, new Exception("Firmware update failed after 3 attempts."));
                 }
 
                 // The file is cleared only after a delay, so HasFirmwareFile stays true while the

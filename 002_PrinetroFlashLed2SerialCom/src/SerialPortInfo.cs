@@ -46,6 +46,10 @@ namespace Prinetro.FlashLed2.SerialCom
         {
             await _semaphore.WaitAsync();
 
+            // The timeout holds this request's own completion source, so it never completes a later
+            // request.
+            var completionSource = _completionSource = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+
             // Fires once after 2 s and then waits another 2 s, so a request with no reply fails
             // after about 4 s.
             _timeout = new Timer(async _ =>
@@ -54,11 +58,11 @@ namespace Prinetro.FlashLed2.SerialCom
                 {
                     await Task.Delay(2000);
 
-                    // Only the path that completes the request releases the semaphore, so a late
-                    // reply and the timeout never both release it.
-                    if (!_completionSource.Task.IsCompleted)
+                    // Only the path that completes the request closes the port and releases the
+                    // semaphore, so a late reply and the timeout never both release it.
+                    if (completionSource.TrySetException(new Exception("Request Timeout")))
                     {
-                        _completionSource.SetException(new Exception("Request Timeout"));
+                        _serialPort.Close();
                         _semaphore.Release();
                     }
                 }
@@ -70,22 +74,27 @@ namespace Prinetro.FlashLed2.SerialCom
 
             try
             {
-                _completionSource = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-                // The port is opened for each request and closed when the reply comes in.
+                // The port is opened for each request and closed by whatever completes it: the reply,
+                // the timeout or a failure here.
                 _serialPort.Open();
                 _serialPort.Write(request);
             }
             catch (Exception)
             {
-                _semaphore.Release();
+                if (completionSource.TrySetCanceled())
+                {
+                    _serialPort.Close();
+                    _semaphore.Release();
+                }
                 throw;
             }
 
-            return await _completionSource.Task;
+            return await completionSource.Task;
         }
 
         private void PortOnDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
+            var completed = false;
             try
             {
                 // The first chunk read is treated as the whole reply; data after it is lost once
@@ -94,18 +103,21 @@ namespace Prinetro.FlashLed2.SerialCom
 
                 _serialPort.Close();
 
-                _completionSource.SetResult(response);
+                completed = _completionSource.TrySetResult(response);
             }
             catch (Exception exception)
             {
-                _completionSource.SetException(exception);
+                completed = _completionSource.TrySetException(exception);
             }
             finally
             {
-                // Stops the pending timeout so it cannot fault a later request's completion
-                // source.
-                _timeout.Change(-1, -1);
-                _semaphore.Release();
+                // Only a reply that completes the request stops its timeout and releases the
+                // semaphore; one that comes after the timeout changes nothing.
+                if (completed)
+                {
+                    _timeout.Change(-1, -1);
+                    _semaphore.Release();
+                }
             }
         }
     }

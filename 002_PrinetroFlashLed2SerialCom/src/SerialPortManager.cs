@@ -109,6 +109,7 @@ namespace Prinetro.FlashLed2.SerialCom
                 }
             }
 
+            _serialPorts = ports;
             return ports;
         }
 

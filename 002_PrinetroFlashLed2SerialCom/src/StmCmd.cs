@@ -86,12 +86,11 @@ namespace Prinetro.FlashLed2.SerialCom
                     RedirectStandardError = true,
                     RedirectStandardOutput = true,
                 });
-                process.WaitForExit();
-
-
                 var response = process.StandardOutput.ReadToEnd().TrimEnd();
 
                 var error = process.StandardError.ReadToEnd().TrimEnd();
+
+                process.WaitForExit();
 
                 if (!string.IsNullOrEmpty(error)) throw new Exception(error);
 
@@ -139,25 +138,25 @@ namespace Prinetro.FlashLed2.SerialCom
             process.WaitForExit();
 
             var output = File.ReadAllText(x);
+            File.Delete(x);
 
             if (!output.Contains("Successfully installed the driver"))
             {
                 throw new Exception("PNPUtil failed: " + output);
             }
-
-            File.Delete(x);
         }
 
         private static void CheckAndInstallFiles()
         {
             var dt = Path.Combine(Path.GetTempPath(), "PrinetroFlashled2");
-            // GetTempFileName already returns a full path, so Combine returns it unchanged.
-            var d = Path.Combine(Path.GetTempPath(), Path.GetTempFileName());
 
             if (_filesInstalled)
             {
                 return;
             }
+
+            // GetTempFileName already returns a full path, so Combine returns it unchanged.
+            var d = Path.Combine(Path.GetTempPath(), Path.GetTempFileName());
 
             using (Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream("Prinetro.FlashLed2.SerialCom.Resources.zip"))
             {
@@ -170,6 +169,7 @@ namespace Prinetro.FlashLed2.SerialCom
             // Overwrites the files extracted earlier; the flag means this happens once per
             // process.
             ZipFile.ExtractToDirectory(d, dt, true);
+            File.Delete(d);
             _filesInstalled = true;
         }
     }
