@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 namespace Prinetro.FlashLed2.Tests;
@@ -5,6 +6,25 @@ namespace Prinetro.FlashLed2.Tests;
 public class SerialPortTests
 {
     private const string Done = "{\"command\":{\"state\":\"done\"}}";
+
+    [FakeDeviceFact]
+    public async Task AParameterIsReadAsTheDeviceWritesItAndANumberWithAPointOnAGermanSystem()
+    {
+        using var device = new FakeDevice(request => (0, request.Contains("maxledtemp") ? "{\"param\":{\"value\":45.5}}" : "{\"param\":{\"value\":\"V1B5\"}}"));
+        device.Plug();
+        var info = device.Connect();
+        var previous = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal("V1B5", await info.ReadParameterAsync("fwv"));
+            Assert.Equal("45.5", await info.ReadParameterAsync("maxledtemp"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = previous;
+        }
+    }
 
     [FakeDeviceFact]
     public async Task AnUnansweredRequestTimesOutAndThePortServesTheNextOne()

@@ -83,6 +83,12 @@ public partial class App : Application
             // Runs after the window is shown, so the view model's own initialisation happens with
             // the UI already visible.
             await vm.InitAsync();
-        });
+        }).ContinueWith(t => Dispatcher.Invoke(() =>
+        {
+            // A failed start is shown and ends the program, so it does not keep running without a
+            // window.
+            MessageBox.Show("Software could not be started: " + t.Exception!.GetBaseException().Message);
+            Shutdown();
+        }), TaskContinuationOptions.OnlyOnFaulted);
     }
 }

@@ -90,7 +90,7 @@ namespace Prinetro.FlashLed2.SerialCom
                 var json = JsonConvert.SerializeObject(new { param = new { parameter, cmd = "read" } });
                 var result = await WriteAsync(json);
 
-                return JObject.Parse(result)["param"]?["value"]?.ToString();
+                return JObject.Parse(result)["param"]?["value"]?.Value<string>();
             }
             catch (Exception)
             {

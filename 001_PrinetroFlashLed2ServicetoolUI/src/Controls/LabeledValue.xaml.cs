@@ -62,7 +62,8 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Controls
                     {
                         if (double.TryParse(l.ValueToDisplay, out var dDisplay))
                         {
-                            var newValue = dDisplay * dOld / dNew;
+                            // The value set is coerced by the new factor, so it is the unscaled value.
+                            var newValue = dDisplay * dOld;
 
                             l.ValueToDisplay = newValue.ToString(System.Globalization.CultureInfo.CurrentCulture);
                         }

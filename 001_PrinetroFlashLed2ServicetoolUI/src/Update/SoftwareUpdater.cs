@@ -16,8 +16,8 @@ public class SoftwareUpdater
 
     public async Task<VersionInfo> DownloadDefinitions(string address)
     {
-        var client = new HttpClient();
-        var request = await client.GetAsync(address);
+        using var client = new HttpClient();
+        using var request = await client.GetAsync(address);
 
         if (request.StatusCode == HttpStatusCode.OK)
         {
@@ -58,8 +58,8 @@ public class SoftwareUpdater
 
     private async Task<byte[]> DownloadContent(DownloadInfo info)
     {
-        var client = new HttpClient();
-        var request = await client.GetAsync(info.Url);
+        using var client = new HttpClient();
+        using var request = await client.GetAsync(info.Url);
 
         if (request.StatusCode != HttpStatusCode.OK)
             throw new Exception("Something with the communication went wrong.");

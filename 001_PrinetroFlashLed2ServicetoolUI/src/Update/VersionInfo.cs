@@ -14,9 +14,9 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Update
 
         public DownloadInfo? ServiceTool => Versions?.FirstOrDefault(x => x.Type?.ToLower() == "servicetool");
 
-        public DownloadInfo GetFirmware(string type, string subtype)
+        public DownloadInfo? GetFirmware(string type, string subtype)
         {
-            return FlashLed2s.First(x=>x.Type.ToLower() == type.ToLower() && x.Subtype.ToLower() == subtype.ToLower());
+            return FlashLed2s?.FirstOrDefault(x=>x.Type.ToLower() == type.ToLower() && x.Subtype?.ToLower() == subtype.ToLower());
         }
 
 

@@ -8,6 +8,7 @@ using Splat;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO.Packaging;
 using System.Linq;
 using System.Reactive;
@@ -96,10 +97,10 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
         }
 
         /// <summary>
-        /// False when the firmware version is not read yet or no version info is present, so a
-        /// missing value never offers an update.
+        /// False when the firmware version is not read yet or no version info for the device's type
+        /// is present, so a missing value never offers an update.
         /// </summary>
-        public bool HasOldFirmware { get => !string.IsNullOrEmpty(FirmwareVersion) && VersionInfo != null && !SoftwareUpdater.SoftwareIsUpToDate(FirmwareVersion, VersionInfo.GetFirmware(Type, SubType).Version); }
+        public bool HasOldFirmware { get => !string.IsNullOrEmpty(FirmwareVersion) && VersionInfo?.GetFirmware(Type, SubType) is { } firmware && !SoftwareUpdater.SoftwareIsUpToDate(FirmwareVersion, firmware.Version); }
 
         public DeviceViewModel(FlashledInfo serialPortInfo)
         {
@@ -207,13 +208,13 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
                 val = await _serialPortInfo.ReadParameterAsync("cbat");
                 // double.Parse throws on a null or non-numeric reply, which ends the reload
                 // through the catch below.
-                CurrentBatteryPercentage = double.Parse(val);
+                CurrentBatteryPercentage = double.Parse(val, CultureInfo.InvariantCulture);
 
                 val = await _serialPortInfo.ReadParameterAsync("cbatpro");
-                MaxUsableBatteryCapacityPercentage = double.Parse(val);
+                MaxUsableBatteryCapacityPercentage = double.Parse(val, CultureInfo.InvariantCulture);
 
                 val = await _serialPortInfo.ReadParameterAsync("maxledtemp");
-                MaxLedTemp = double.Parse(val);
+                MaxLedTemp = double.Parse(val, CultureInfo.InvariantCulture);
 
                 val = await _serialPortInfo.ReadParameterAsync("fwv");
                 // Line break and form feed characters are removed so the version compares exactly
@@ -221,22 +222,22 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
                 FirmwareVersion = val.Replace("\n", "").Replace("\r", "").Replace("\f", "");
 
                 val = await _serialPortInfo.ReadParameterAsync("batcyc");
-                LastCycleBatteryLoadingCycles = double.Parse(val);
+                LastCycleBatteryLoadingCycles = double.Parse(val, CultureInfo.InvariantCulture);
 
                 val = await _serialPortInfo.ReadParameterAsync("cyc");
-                BatteryLoadingCycles = double.Parse(val);
+                BatteryLoadingCycles = double.Parse(val, CultureInfo.InvariantCulture);
 
                 val = await _serialPortInfo.ReadParameterAsync("maxdiscu");
-                LastCycleUnloadingCurrent = double.Parse(val);
+                LastCycleUnloadingCurrent = double.Parse(val, CultureInfo.InvariantCulture);
 
                 val = await _serialPortInfo.ReadParameterAsync("maxdiscupro");
-                UnloadingCurrent = double.Parse(val);
+                UnloadingCurrent = double.Parse(val, CultureInfo.InvariantCulture);
 
                 val = await _serialPortInfo.ReadParameterAsync("ophr");
-                OperationHours = double.Parse(val);
+                OperationHours = double.Parse(val, CultureInfo.InvariantCulture);
 
                 val = await _serialPortInfo.ReadParameterAsync("batophr");
-                BatteryOperationHours = double.Parse(val);
+                BatteryOperationHours = double.Parse(val, CultureInfo.InvariantCulture);
 
                 // These values go through ReadDouble and do not throw: no reply gives null, an
                 // unparsable reply gives 0.
@@ -256,27 +257,27 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
 
                 MinMaxActualBatteryVoltageValues = new MinMaxActualViewModel()
                 {
-                    ActualValue = double.Parse(await _serialPortInfo.ReadParameterAsync("ubat")),
-                    MinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("uminbatpro")),
-                    MaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("umaxbatpro")),
-                    LastCycleMinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("uminbat")),
-                    LastCycleMaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("umaxbat")),
+                    ActualValue = double.Parse(await _serialPortInfo.ReadParameterAsync("ubat"), CultureInfo.InvariantCulture),
+                    MinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("uminbatpro"), CultureInfo.InvariantCulture),
+                    MaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("umaxbatpro"), CultureInfo.InvariantCulture),
+                    LastCycleMinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("uminbat"), CultureInfo.InvariantCulture),
+                    LastCycleMaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("umaxbat"), CultureInfo.InvariantCulture),
                 };
 
                 MinMaxActualBatteryTemperatureValues = new MinMaxActualViewModel()
                 {
-                    MinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("mintbatpro")),
-                    MaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("maxtbatpro")),
-                    LastCycleMinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("minbatt")),
-                    LastCycleMaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("maxbatt")),
+                    MinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("mintbatpro"), CultureInfo.InvariantCulture),
+                    MaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("maxtbatpro"), CultureInfo.InvariantCulture),
+                    LastCycleMinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("minbatt"), CultureInfo.InvariantCulture),
+                    LastCycleMaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("maxbatt"), CultureInfo.InvariantCulture),
                 };
 
                 MinMaxLoadingTemperatureValues = new MinMaxActualViewModel()
                 {
-                    MinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("minbatchtpro")),
-                    MaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("maxbatchtpro")),
-                    LastCycleMinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("minbatcht")),
-                    LastCycleMaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("maxbatcht")),
+                    MinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("minbatchtpro"), CultureInfo.InvariantCulture),
+                    MaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("maxbatchtpro"), CultureInfo.InvariantCulture),
+                    LastCycleMinValue = double.Parse(await _serialPortInfo.ReadParameterAsync("minbatcht"), CultureInfo.InvariantCulture),
+                    LastCycleMaxValue = double.Parse(await _serialPortInfo.ReadParameterAsync("maxbatcht"), CultureInfo.InvariantCulture),
                 };
 
                 // Timestamp in UTC, set only after every read has succeeded.
@@ -334,7 +335,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
         {
             string val = await _serialPortInfo.ReadParameterAsync(param);
             if (val == null) return null;
-            double.TryParse(val, out var res);
+            double.TryParse(val, CultureInfo.InvariantCulture, out var res);
             return res;
         }
     }

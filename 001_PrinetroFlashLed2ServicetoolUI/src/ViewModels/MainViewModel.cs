@@ -153,7 +153,16 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
                 var file = await _updater.DownloadSoftware(VersionInfo!);
                 var localPath = Process.GetCurrentProcess().MainModule!.FileName;
                 File.Move(localPath, localPath + ".bak", true);
-                File.Move(file, localPath);
+                try
+                {
+                    File.Move(file, localPath);
+                }
+                catch (Exception)
+                {
+                    // The program file is put back, so the tool still starts next time.
+                    File.Move(localPath + ".bak", localPath, true);
+                    throw;
+                }
                 Application.Current.Shutdown();
             }
             catch (Exception e)
@@ -375,7 +384,14 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
 
         private async void ChangeDetected(EventPattern<EventArgs> _)
         {
-            await UpdateListAsync();
+            try
+            {
+                await UpdateListAsync();
+            }
+            catch (Exception e)
+            {
+                MessageQueue.Enqueue("Cannot refresh device list - please try again.", "OK", () => Clipboard.SetText(e.ToString()));
+            }
         }
 
         private async void Updater_UpdateFailed(object? _, Tuple<string, Exception> e)

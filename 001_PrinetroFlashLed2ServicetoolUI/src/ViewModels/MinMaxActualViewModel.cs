@@ -22,6 +22,6 @@ public class MinMaxActualViewModel : ReactiveObject
 
     public override string ToString()
     {
-        return MinValue?.ToString() ?? string.Empty + MaxValue?.ToString();
+        return (MinValue?.ToString() ?? string.Empty) + MaxValue?.ToString();
     }
 }
