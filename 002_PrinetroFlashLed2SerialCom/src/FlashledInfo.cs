@@ -44,7 +44,7 @@ namespace Prinetro.FlashLed2.SerialCom
         /// <summary>
         /// Serial-mode device: the port object is built here, but it is opened only for each write.
         /// </summary>
-        public FlashledInfo(ManagementObject property) : base(property)
+        public FlashledInfo(ManagementObject device) : base(device)
         {
             ConnectSerial();
         }
@@ -53,7 +53,7 @@ namespace Prinetro.FlashLed2.SerialCom
         /// DFU-mode device: no serial port is created, so none of the send methods may be called on
         /// it.
         /// </summary>
-        public FlashledInfo(ManagementObject property, bool instantUpdate) : base(property)
+        public FlashledInfo(ManagementObject device, bool instantUpdate) : base(device)
         {
             DfuMode = true;
         }
@@ -171,9 +171,9 @@ namespace Prinetro.FlashLed2.SerialCom
                         await Task.Delay(1000);
                         times++;
                     }
-                    catch (Exception s)
+                    catch (Exception exception)
                     {
-                        Error?.Invoke(this, s);
+                        Error?.Invoke(this, exception);
                         break;
                     }
                     finally

@@ -22,10 +22,10 @@ namespace Prinetro.FlashLed2.SerialCom
         public string Name { get; set; }
         public string DeviceId { get; set; }
 
-        public SerialPortInfo(ManagementObject property)
+        public SerialPortInfo(ManagementObject device)
         {
-            DeviceId = property.GetPropertyValue("DeviceID") as string ?? string.Empty;
-            Name = property.GetPropertyValue("Name") as string ?? string.Empty;
+            DeviceId = device.GetPropertyValue("DeviceID") as string ?? string.Empty;
+            Name = device.GetPropertyValue("Name") as string ?? string.Empty;
         }
 
         protected void ConnectSerial()

@@ -59,9 +59,9 @@ namespace Prinetro.FlashLed2.SerialCom
 
             var result = new List<string>();
 
-            foreach (var property in managementObjects)
+            foreach (var device in managementObjects)
             {
-                var name = property.GetPropertyValue("Name")?.ToString();
+                var name = device.GetPropertyValue("Name")?.ToString();
 
                 result.Add(name);
             }
@@ -121,23 +121,23 @@ namespace Prinetro.FlashLed2.SerialCom
             var result = new List<FlashledInfo>();
 
 
-            foreach (ManagementObject property in managementObjects)
+            foreach (ManagementObject device in managementObjects)
             {
                 try
                 {
-                    var name = property.GetPropertyValue("Name")?.ToString();
-                    var deviceId = property.GetPropertyValue("DeviceID")?.ToString();
+                    var name = device.GetPropertyValue("Name")?.ToString();
+                    var deviceId = device.GetPropertyValue("DeviceID")?.ToString();
 
                     // A name containing both "USB" and "COM" counts as a serial device; names
                     // starting with "DFU" or "STM32" count as bootloader devices.
                     if (name?.ToUpper().Contains("USB") == true && name?.ToUpper().Contains("COM") == true)
                     {
-                        var port = new FlashledInfo(property);
+                        var port = new FlashledInfo(device);
                         result.Add(port);
                     }
                     else if (name?.ToUpper().StartsWith("DFU") == true || name?.ToUpper().StartsWith("STM32") == true)
                     {
-                        var port = new FlashledInfo(property, true);
+                        var port = new FlashledInfo(device, true);
                         result.Add(port);
                     }
                 }

@@ -40,7 +40,6 @@ namespace Prinetro.FlashLed2.SerialCom
             // the same executable.
             lock (_lock)
             {
-                var response = string.Empty;
                 CheckAndInstallFiles();
 
                 Thread.Sleep(500);
@@ -53,7 +52,7 @@ namespace Prinetro.FlashLed2.SerialCom
                     RedirectStandardOutput = true,
                 });
 
-                response = process.StandardOutput.ReadToEnd().TrimEnd();
+                var response = process.StandardOutput.ReadToEnd().TrimEnd();
 
                 var error = process.StandardError.ReadToEnd().TrimEnd();
 
@@ -79,7 +78,7 @@ namespace Prinetro.FlashLed2.SerialCom
             {
                 CheckAndInstallFiles();
 
-                Process process = Process.Start(new ProcessStartInfo(Path.Combine(Path.GetTempPath(), "PrinetroFlashled2\\Tools\\bin\\STM32_Programmer_CLI.exe"), $"-l")
+                Process process = Process.Start(new ProcessStartInfo(Path.Combine(Path.GetTempPath(), "PrinetroFlashled2\\Tools\\bin\\STM32_Programmer_CLI.exe"), "-l")
                 {
                     CreateNoWindow = true,
                     UseShellExecute = false,
@@ -121,13 +120,13 @@ namespace Prinetro.FlashLed2.SerialCom
 
             // cmd output is redirected to a file because runas needs UseShellExecute, and that
             // rules out stream redirection.
-            var x = Path.GetTempFileName();
-            var args = $"/C C:\\Windows\\System32\\pnputil.exe -i -a \"{Path.Combine(Path.GetTempPath(), "PrinetroFlashled2\\Driver\\STM32Bootloader.inf")}\" > \"{x}\"";
+            var outputFile = Path.GetTempFileName();
+            var args = $"/C C:\\Windows\\System32\\pnputil.exe -i -a \"{Path.Combine(Path.GetTempPath(), "PrinetroFlashled2\\Driver\\STM32Bootloader.inf")}\" > \"{outputFile}\"";
 
             // A 32-bit process is redirected away from System32, so SysNative is used to reach the
             // native pnputil.
             if (!Environment.Is64BitProcess)  // 32 bit mode
-                args = $"/C C:\\Windows\\SysNative\\pnputil.exe -i -a \"{Path.Combine(Path.GetTempPath(), "PrinetroFlashled2\\Driver\\STM32Bootloader.inf")}\" > \"{x}\"";
+                args = $"/C C:\\Windows\\SysNative\\pnputil.exe -i -a \"{Path.Combine(Path.GetTempPath(), "PrinetroFlashled2\\Driver\\STM32Bootloader.inf")}\" > \"{outputFile}\"";
 
             var process = Process.Start(new ProcessStartInfo("cmd.exe", args)
             {
@@ -137,8 +136,8 @@ namespace Prinetro.FlashLed2.SerialCom
 
             process.WaitForExit();
 
-            var output = File.ReadAllText(x);
-            File.Delete(x);
+            var output = File.ReadAllText(outputFile);
+            File.Delete(outputFile);
 
             if (!output.Contains("Successfully installed the driver"))
             {
@@ -148,19 +147,18 @@ namespace Prinetro.FlashLed2.SerialCom
 
         private static void CheckAndInstallFiles()
         {
-            var dt = Path.Combine(Path.GetTempPath(), "PrinetroFlashled2");
+            var targetFolder = Path.Combine(Path.GetTempPath(), "PrinetroFlashled2");
 
             if (_filesInstalled)
             {
                 return;
             }
 
-            // GetTempFileName already returns a full path, so Combine returns it unchanged.
-            var d = Path.Combine(Path.GetTempPath(), Path.GetTempFileName());
+            var zipFile = Path.GetTempFileName();
 
             using (Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream("Prinetro.FlashLed2.SerialCom.Resources.zip"))
             {
-                using (FileStream file = new FileStream(d, FileMode.Create, FileAccess.Write))
+                using (FileStream file = new FileStream(zipFile, FileMode.Create, FileAccess.Write))
                 {
                     resource.CopyTo(file);
                 }
@@ -168,8 +166,8 @@ namespace Prinetro.FlashLed2.SerialCom
 
             // Overwrites the files extracted earlier; the flag means this happens once per
             // process.
-            ZipFile.ExtractToDirectory(d, dt, true);
-            File.Delete(d);
+            ZipFile.ExtractToDirectory(zipFile, targetFolder, true);
+            File.Delete(zipFile);
             _filesInstalled = true;
         }
     }
