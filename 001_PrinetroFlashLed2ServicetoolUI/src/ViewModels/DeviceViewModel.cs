@@ -195,9 +195,9 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
                     {
                         // The last two characters become the week number. Example: "202314" gives
                         // "W14 / 2023".
-                        var month = val.Substring(4, 2);
+                        var week = val.Substring(4, 2);
                         var year = val.Substring(0, 4);
-                        this.ProductionDate = "W" + month + " / " + year;
+                        this.ProductionDate = "W" + week + " / " + year;
                     }
                     else
                     {

@@ -110,7 +110,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
             BlinkCommand = ReactiveCommand.CreateFromTask<SelectableViewModel>(BlinkAsync);
 
             Observable.FromEventPattern<EventArgs>(StartTracking, StopTracking).Subscribe(ChangeDetected);
-            _manager.DeviceError += Updater_UpdateFailed;
+            _manager.DeviceError += Manager_DeviceError;
 
             this.WhenAnyValue(x => x.VersionInfo).Subscribe(SetVersions!);
             this.WhenAnyValue(x => x.SelectedItem).Subscribe(ChangeSelectedItem);
@@ -333,17 +333,16 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
             });
             foreach (var port in ports.Where(x => !items.Any(i => i.SerialNumber == x.SerialNumber)))
             {
-                SelectableViewModel? newItem = default;
                 if (port.DfuMode)
                 {
-                    newItem = new DfuViewModel(port);
-                    items.Add(newItem);
+                    var dfu = new DfuViewModel(port);
+                    items.Add(dfu);
                     _ = Task.Run(async () =>
                     {
                         await _connectionLock.WaitAsync();
                         try
                         {
-                            await ((DfuViewModel)newItem).InitAsync();
+                            await dfu.InitAsync();
                         }
                         finally
                         {
@@ -353,15 +352,15 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
                 }
                 else
                 {
-                    newItem = new DeviceViewModel(port);
-                    if (((DeviceViewModel)newItem).HasFirmwareFile)
+                    var device = new DeviceViewModel(port);
+                    if (device.HasFirmwareFile)
                     {
                         await Task.Delay(2000);
                     }
-                    await ((DeviceViewModel)newItem).ReloadPropertiesAsync();
-                    await ((DeviceViewModel)newItem).InitAsync();
-                    items.Add(newItem);
-                    ((DeviceViewModel)newItem).VersionInfo = VersionInfo;
+                    await device.ReloadPropertiesAsync();
+                    await device.InitAsync();
+                    items.Add(device);
+                    device.VersionInfo = VersionInfo;
                 }
             }
             Items = new List<SelectableViewModel>(items.OrderBy(x => x is SnapshotViewModel).ThenBy(x => x is DfuViewModel).ThenBy(x => x is DfuViewModel d ? d.SerialNumber : ((ParameterableViewModel)x).SerialNumber));
@@ -372,14 +371,14 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
             this.RaisePropertyChanged(nameof(CanUpdateAllFirmware));
         }
 
-        private void StartTracking(EventHandler<EventArgs> fsHandler)
+        private void StartTracking(EventHandler<EventArgs> handler)
         {
-           _manager.ChangeDetected += fsHandler;
+           _manager.ChangeDetected += handler;
         }
 
-        private void StopTracking(EventHandler<EventArgs> fsHandler)
+        private void StopTracking(EventHandler<EventArgs> handler)
         {
-            _manager.ChangeDetected -= fsHandler;
+            _manager.ChangeDetected -= handler;
         }
 
         private async void ChangeDetected(EventPattern<EventArgs> _)
@@ -394,14 +393,14 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
             }
         }
 
-        private async void Updater_UpdateFailed(object? _, Tuple<string, Exception> e)
+        private async void Manager_DeviceError(object? _, Tuple<string, Exception> e)
         {
             await Application.Current.Dispatcher.InvokeAsync(() => 
             {
-                var dfu = Items.FirstOrDefault(x => x is DfuViewModel && ((DfuViewModel)x).SerialNumber == e.Item1);
+                var dfu = Items.OfType<DfuViewModel>().FirstOrDefault(x => x.SerialNumber == e.Item1);
                 if (dfu is not null)
                 {
-                    ((DfuViewModel)dfu).HasError = true;
+                    dfu.HasError = true;
                 }
                 MessageQueue.Enqueue("Firmware Update failed. Please try again.", "OK",() => Clipboard.SetText(e.ToString()));
             });
@@ -448,7 +447,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.ViewModels
 
         private void SetVersions(VersionInfo info)
         {
-            foreach (var item in Items.Where(x=> x is DeviceViewModel).Cast<DeviceViewModel>())
+            foreach (var item in Items.OfType<DeviceViewModel>())
             {
                 item.VersionInfo = info;
             }
