@@ -24,8 +24,8 @@ public class PersistenceHandlerTests
         Assert.Equal(25, snapshot.LostBatteryCapacityPercentage);
         Assert.Equal(3.1, snapshot.MinMaxActualBatteryVoltageValues.MinValue);
 
-        var json = AesCryptoService.DecryptStringFromBytes_Aes(File.ReadAllText(file));
-        File.WriteAllText(file, AesCryptoService.EncryptStringToBytes_Aes(json.Replace("\"BatteryLoadingCycles\": 120", "\"BatteryLoadingCycles\": 12")));
+        var json = AesCryptoService.Decrypt(File.ReadAllText(file));
+        File.WriteAllText(file, AesCryptoService.Encrypt(json.Replace("\"BatteryLoadingCycles\": 120", "\"BatteryLoadingCycles\": 12")));
         var changed = PersistenceHandler.FromGlf(file);
 
         Assert.Equal(12, changed.BatteryLoadingCycles);

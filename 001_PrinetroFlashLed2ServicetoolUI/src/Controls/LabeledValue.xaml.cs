@@ -19,9 +19,9 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Controls
 
         private static object? CoerceValueToDisplayCallback(DependencyObject d, object basevalue)
         {
-            if (d is LabeledValue l && basevalue != null && double.TryParse(basevalue.ToString(), out var d1))
+            if (d is LabeledValue l && basevalue != null && double.TryParse(basevalue.ToString(), out var value))
             {
-                return (d1 / l.Factor).ToString(System.Globalization.CultureInfo.CurrentCulture);
+                return (value / l.Factor).ToString(System.Globalization.CultureInfo.CurrentCulture);
             }
 
             return basevalue;
@@ -32,9 +32,9 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Controls
 
         private static void ValueToDisplayChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is LabeledValue l && double.TryParse(e.NewValue.ToString(), out var d1))
+            if (d is LabeledValue l && double.TryParse(e.NewValue.ToString(), out var value))
             {
-                l.ValueToDisplay = (d1 / l.Factor).ToString(System.Globalization.CultureInfo.CurrentCulture);
+                l.ValueToDisplay = (value / l.Factor).ToString(System.Globalization.CultureInfo.CurrentCulture);
             }
         }
 

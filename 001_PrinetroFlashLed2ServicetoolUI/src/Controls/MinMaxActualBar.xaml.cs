@@ -109,8 +109,8 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Controls
 
         private static void RefreshValuesStatic(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is MinMaxActualBar ba)
-                ba.RefreshValues(d, e);
+            if (d is MinMaxActualBar bar)
+                bar.RefreshValues(d, e);
         }
 
         private void RefreshValues(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -11,7 +11,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Controls
     public partial class MinMaxDisplay : UserControl
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
-            "Value", typeof(double), typeof(MinMaxDisplay), new PropertyMetadata((double)0, ValueChangedCallback));
+            "Value", typeof(double), typeof(MinMaxDisplay), new PropertyMetadata(0.0, ValueChangedCallback));
 
         public static readonly DependencyProperty WarningVisibleProperty = DependencyProperty.Register(
             "WarningVisible", typeof(bool), typeof(MinMaxDisplay), new PropertyMetadata(false));

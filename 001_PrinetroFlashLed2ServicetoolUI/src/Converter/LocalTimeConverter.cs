@@ -7,9 +7,8 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Converter
     {
         public object? Convert(object? value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is DateTime)
+            if (value is DateTime dateValue)
             {
-                DateTime dateValue = (DateTime)value;
                 return dateValue.ToLocalTime();
             }
             else

@@ -13,7 +13,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
         private static string _key = "AES_KEY_PLACEHOLDER_32_BYTES_LEN";
         private static string _iv = "AES_IV_PLACEHOLD";
 
-        public static string EncryptStringToBytes_Aes(string plainText)
+        public static string Encrypt(string plainText)
         {
             using (Aes aes = CreateAes())
             {
@@ -22,7 +22,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
             }
         }
 
-        public static string DecryptStringFromBytes_Aes(string cipherText)
+        public static string Decrypt(string cipherText)
         {
             using (Aes aes = CreateAes())
             {

@@ -19,12 +19,12 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
             {
                 WriteIndented = true
             });
-            File.WriteAllText(file, AesCryptoService.EncryptStringToBytes_Aes(json));
+            File.WriteAllText(file, AesCryptoService.Encrypt(json));
         }
 
         public static SnapshotViewModel FromGlf(string file)
         {
-            var model = JsonSerializer.Deserialize<SnapshotViewModel>(AesCryptoService.DecryptStringFromBytes_Aes(File.ReadAllText(file)));
+            var model = JsonSerializer.Deserialize<SnapshotViewModel>(AesCryptoService.Decrypt(File.ReadAllText(file)));
             var checksum = Md5(model.ToString() + _salt);
             model.File = Path.GetFileName(file);
             model.HasValidChecksum = (checksum == model.Checksum);
@@ -37,7 +37,7 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
             // Use input string to calculate MD5 hash
             using (MD5 md5 = MD5.Create())
             {
-                byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(input);
+                byte[] inputBytes = Encoding.UTF8.GetBytes(input);
                 byte[] hashBytes = md5.ComputeHash(inputBytes);
 
                 // Convert the byte array to hexadecimal string

@@ -35,11 +35,9 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
             for (int i = 0; i < form.FieldsWidget.List.Count; i++)
             {
 
-                Spire.Pdf.Fields.PdfField? field = form.FieldsWidget.List[i] as Spire.Pdf.Fields.PdfField;
-                if (field is Spire.Pdf.Widget.PdfTextBoxFieldWidget)
+                PdfField? field = form.FieldsWidget.List[i] as PdfField;
+                if (field is PdfTextBoxFieldWidget textBox)
                 {
-                    PdfTextBoxFieldWidget? textBox = field as PdfTextBoxFieldWidget;
-
                     switch (textBox.Name)
                     {
                         case "untitled5":
@@ -103,10 +101,10 @@ namespace Prinetro.FlashLed2.Servicetool.UI.Helpers
 
             }
 
-            var guid = $"{System.Guid.NewGuid()}.pdf";
-            doc.SaveToFile(guid);
+            var file = $"{Guid.NewGuid()}.pdf";
+            doc.SaveToFile(file);
 
-            System.Diagnostics.Process.Start(new ProcessStartInfo(guid) { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(file) { UseShellExecute = true });
 
 
 

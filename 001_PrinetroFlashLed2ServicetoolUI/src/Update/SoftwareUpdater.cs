@@ -17,11 +17,11 @@ public class SoftwareUpdater
     public async Task<VersionInfo> DownloadDefinitions(string address)
     {
         using var client = new HttpClient();
-        using var request = await client.GetAsync(address);
+        using var response = await client.GetAsync(address);
 
-        if (request.StatusCode == HttpStatusCode.OK)
+        if (response.StatusCode == HttpStatusCode.OK)
         {
-            var content = await request.Content.ReadAsStringAsync();
+            var content = await response.Content.ReadAsStringAsync();
             var options = new JsonSerializerOptions
             {
                 PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
@@ -48,7 +48,7 @@ public class SoftwareUpdater
         if (_tmpFileCache.ContainsKey(firmware.Url))
             return _tmpFileCache[firmware.Url];
 
-        var content = await DownloadContent(info.GetFirmware(type, subType));
+        var content = await DownloadContent(firmware);
         var tmpFilePath = $"{Path.GetTempPath()}{Guid.NewGuid()}.hex";
         await File.WriteAllBytesAsync(tmpFilePath, content);
         _tmpFileCache[firmware.Url] = tmpFilePath;
@@ -59,12 +59,12 @@ public class SoftwareUpdater
     private async Task<byte[]> DownloadContent(DownloadInfo info)
     {
         using var client = new HttpClient();
-        using var request = await client.GetAsync(info.Url);
+        using var response = await client.GetAsync(info.Url);
 
-        if (request.StatusCode != HttpStatusCode.OK)
+        if (response.StatusCode != HttpStatusCode.OK)
             throw new Exception("Something with the communication went wrong.");
 
-        var content = await request.Content.ReadAsByteArrayAsync();
+        var content = await response.Content.ReadAsByteArrayAsync();
 
         if (HashIsWrong(info.Hash, Convert.ToHexString(SHA256.HashData(content))))
             throw new Exception("The downloaded content is corrupt.");
